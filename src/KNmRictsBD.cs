@@ -47,7 +47,7 @@ namespace KNmRictsBD
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver values and logs in again with the last
         /// ProgramLogin input, so it only works after both have been called once. A failed login
-        /// (result 1) is raised with the server's error text instead of a retry.
+        /// (result 1) is raised with its error text instead of a retry.
         /// </summary>
         private void InicializaServer()
         {
@@ -319,8 +319,8 @@ namespace KNmRictsBD
 
         /// <summary>
         /// Keeps the input for InicializaServer before casting, so a later reconnect repeats this
-        /// same login. A communication failure or timeout is not raised: it returns 0 with the
-        /// exception text in p_txtError and p_data_out set to 0.
+        /// same login. A communication failure or timeout is not raised: it returns 1, as a refused
+        /// login does, with the exception text in p_txtError and p_data_out set to 0.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -343,13 +343,13 @@ namespace KNmRictsBD
             {
                 p_data_out = 0;
                 p_txtError = exc.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exc)
             {
                 p_data_out = 0;
                 p_txtError = exc.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exc)
             {
@@ -571,7 +571,7 @@ namespace KNmRictsBD
 
         /// <summary>
         /// A faulted channel is aborted because Close would throw on it; any other state is closed
-        /// normally. This does nothing if Set_Appserver was never called.
+        /// normally, and aborted if Close throws. This does nothing if Set_Appserver was never called.
         /// </summary>
         public void Dispose()
         {
@@ -584,7 +584,15 @@ namespace KNmRictsBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (Exception)
+                    {
+                        channel.Abort();
+                        throw;
+                    }
                 }
             }
         }
