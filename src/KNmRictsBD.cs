@@ -9,7 +9,7 @@ namespace KNmRictsBD
     [Guid("8B268AE7-2FE0-434D-A2F1-B92D773FF8EA")]
     public interface IKNmRicts
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -41,8 +41,8 @@ namespace KNmRictsBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver values and logs in again with the last
@@ -51,18 +51,18 @@ namespace KNmRictsBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // ProgramLogin stores g_data_in again here, so the saved login input stays the same
             // across reconnects.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IKNmRictsWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            com = new KactusDiscovery.ServiceWrapper<IKNmRictsWCF>(pStServidor, pStServicio).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
