@@ -329,11 +329,11 @@ namespace KNmRictsBD
                 g_data_in = p_data_in;
                 // The input must be an object[]; any other type fails the cast and comes back as a
                 // COMException.
-                object[] par1 = (object[])p_data_in;
-                object[] par2;
-                int vint = com.ProgramLogin(par1, out par2, out p_txtError);
-                p_data_out = par2;
-                return vint;
+                object[] arrDatos = (object[])p_data_in;
+                object[] arrRetorno;
+                int intRetorno = com.ProgramLogin(arrDatos, out arrRetorno, out p_txtError);
+                p_data_out = arrRetorno;
+                return intRetorno;
             }
             catch (FaultException exc)
             {
