@@ -124,7 +124,7 @@ namespace KNmRictsBD
                 Params = "";
 
             object[] arrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
@@ -479,8 +479,7 @@ namespace KNmRictsBD
             try
             {
                 object[] arrDatos = (object[])pDataIN;
-                int retorno = com.GenerarRMT(arrDatos);
-                return retorno;
+                return com.GenerarRMT(arrDatos);
             }
             catch (FaultException exc)
             {
